@@ -13,9 +13,6 @@ namespace TORTATOR.NET.SIP
 		Proxy = 1
 	}
 
-	// Delegates
-	internal delegate void AuthorizationHandler(SIPURI localURI, AuthorizationInfo authInfo, object cookieTag);
-
 	/// <summary>
 	/// Public enum; values are part of the exposed surface and should not be renumbered.
 	/// </summary>

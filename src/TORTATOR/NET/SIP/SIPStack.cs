@@ -19,11 +19,6 @@ namespace TORTATOR.NET.SIP
 	/// <param name="sipResponse">Incoming SipResponse.</param>
 	internal delegate void IncomingSipResponseHandler(SIPClientTransaction transaction, SipResponse sipResponse);
 	/// <summary>
-	/// The cookie is passed back untouched so callers can correlate the callback with their
-	/// request.
-	/// </summary>
-	internal delegate void GenericCookieHandler(object cookieTag);
-	/// <summary>
 	/// Value type pairing raw message text with its sender, so copies are independent of the
 	/// original.
 	/// </summary>

@@ -1,13 +1,6 @@
 namespace TORTATOR.NET.SIP
 {
 	// Delegates
-	internal delegate void MessageWaitingHandler(SIPURI mailboxURI, bool newMessages);
-
-	/// <summary>
-	/// Expires reports the registration lifetime the handler receives.
-	/// </summary>
-	internal delegate void RegistrationSuccessHandler(int expires, object cookieTag);
-
 	/// <summary>
 	/// Cancel and request handlers share one argument type, so handlers can be reused between them.
 	/// </summary>

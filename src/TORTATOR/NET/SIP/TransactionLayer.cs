@@ -10,16 +10,12 @@ namespace TORTATOR.NET.SIP
 	/// </summary>
 	internal class TransactionLayer
 	{
-		public delegate void IncomingSipRequestHandler(SIPServerTransaction transaction, SipRequest request);
 		public event IncomingSipRequestHandler SipRequestReceived;
 
-		public delegate void IncomingSipResponseHandler(SIPClientTransaction transaction, SipResponse response);
 		public event IncomingSipResponseHandler SipResponseReceived;
 
-		public delegate void TransactionTimeoutEventHandler(SIPClientTransaction transaction);
 		public event TransactionTimeoutEventHandler TransactionTimeout;
 
-		public delegate void CancelTransactionEventHandler(SIPServerTransaction originalTransaction, SIPServerTransaction cancelTransaction, SipRequest cancelRequest);
 		public event CancelTransactionEventHandler CancelTransaction;
 
 		/// <summary>
@@ -85,8 +81,8 @@ namespace TORTATOR.NET.SIP
 			msgTrans = transportLayer;
 			
 			// Register with the event delegate in message transport.
-			msgTrans.RequestReceived += new TransportLayer.IncomingRequestMessageHandler(msgTrans_RequestReceived);
-			msgTrans.ResponseReceived += new TransportLayer.IncomingResponseMessageHandler(msgTrans_ResponseReceived);
+			msgTrans.RequestReceived += new IncomingRequestMessageHandler(msgTrans_RequestReceived);
+			msgTrans.ResponseReceived += new IncomingResponseMessageHandler(msgTrans_ResponseReceived);
 
 			clientTransactionMutex = new System.Threading.Mutex();
 			// Fires immediately and then every 100 ms, so retransmit and timeout checks are

@@ -6,7 +6,7 @@ namespace TORTATOR.NET.SIP {
 	using System.Net;
 	using System.Net.Sockets;
 	using TORTATOR.NET;
-	using TORTATOR.NET.SIP.Header;
+	using TORTATOR.NET.SIP.Messages.Headers;
 	using TORTATOR.NET.SIP.Messages;
 	using TORTATOR.NET.SIP.Sdp;
 	using System.Collections.Specialized;

@@ -1,6 +1,7 @@
 using System;
 using System.Timers;
 using TORTATOR.NET.SIP;
+using TORTATOR.NET.SIP.Sdp;
 
 
 namespace TORTATOR.NET.inTELIPhone

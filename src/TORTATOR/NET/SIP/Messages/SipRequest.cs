@@ -302,7 +302,7 @@ namespace TORTATOR.NET.SIP.Messages
 					// removes both headers first.
 					if (!this.HeaderFields.Contains("Authorization") && !this.HeaderFields.Contains("Proxy-Authorization"))
 					{
-						if (this.authInfo.authType == AuthType.UserLogin)
+						if (this.authInfo.authType == AuthType.WWW)
 						{
                             this.HeaderFields.Add("Authorization", this.authInfo.CreateAuthHeaderString());
 						}

@@ -1,0 +1,8 @@
+using System;
+
+namespace TORTATOR.Controls
+{
+	internal class TriggerCharacterEventArgs : EventArgs
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace TORTATOR.Controls.Wizard
+{
+	internal class PageEventArgs : EventArgs
+	{
+	}
+}
