@@ -1,0 +1,79 @@
+using TORTATOR.NET.SIP;
+using TORTATOR.NET.SIP.Messages;
+using Xunit;
+
+namespace TORTATOR.Tests
+{
+    [Collection("SIP")]
+    public class CallTests
+    {
+        [Fact]
+        public void CallIsAnsweredAndStartsOnBothSides()
+        {
+            Phone alice = new Phone("alice", 15300), bob = new Phone("bob", 15302);
+
+            string callerID = alice.Client.InitiateDialog(alice.URI, bob.URI, "application/sdp", Phone.Sdp, "cookie");
+            IncomingDialogEventArgs invite = bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite");
+            Assert.Equal("alice", invite.RemoteURI.User);
+            Assert.Equal(Phone.Sdp, invite.MessageContent);
+            Assert.Equal(15300, invite.RemotePort);
+
+            Assert.Equal(callerID, alice.Next<IncomingDialogEventArgs>("DialogTrying").DialogID);
+            bob.Client.AcceptIncomingDialogInvite(invite.DialogID, "application/sdp", "answer", null);
+
+            IncomingDialogEventArgs started = alice.Next<IncomingDialogEventArgs>("DialogStarted");
+            Assert.Equal(callerID, started.DialogID);
+            Assert.Equal("answer", started.MessageContent);
+            Assert.False(started.ReInvite);
+            Assert.Equal("cookie", started.CookieTag);
+
+            bob.Next<SipRequest>("ACK");
+            Assert.Equal(invite.DialogID, bob.Next<IncomingDialogEventArgs>("DialogStarted").DialogID);
+        }
+
+        [Fact]
+        public void DeclinedCallFailsWithBusy()
+        {
+            Phone alice = new Phone("alice", 15304), bob = new Phone("bob", 15306);
+
+            string callerID = alice.Client.InitiateDialog(alice.URI, bob.URI, "application/sdp", Phone.Sdp, null);
+            bob.Client.DeclineIncomingDialogInvite(bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite").DialogID);
+
+            object[] failed = alice.NextArgs("DialogFailed");
+            Assert.Equal(callerID, failed[0]);
+            Assert.Equal(486, failed[1]);
+            string busyTag = alice.Next<SipResponse>("486").HeaderFields["To"].Parameters["tag"];
+            Assert.NotNull(busyTag);
+            Assert.Equal(busyTag, bob.Next<SipRequest>("ACK").HeaderFields["To"].Parameters["tag"]);
+        }
+
+        [Fact]
+        public void HangUpEndsTheCallOnBothSides()
+        {
+            Phone alice = new Phone("alice", 15308), bob = new Phone("bob", 15310);
+            string[] ids = alice.Call(bob);
+
+            alice.Client.TerminateDialog(ids[0]);
+
+            bob.Next<SipRequest>("BYE");
+            Assert.Equal(ids[1], bob.Next<string>("DialogEnded"));
+            Assert.Equal(ids[0], alice.Next<string>("DialogEnded"));
+        }
+
+        [Fact]
+        public void CancelEndsARingingCall()
+        {
+            Phone alice = new Phone("alice", 15312), bob = new Phone("bob", 15314);
+            string callerID = alice.Client.InitiateDialog(alice.URI, bob.URI, "application/sdp", Phone.Sdp, null);
+            string calleeID = bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite").DialogID;
+            alice.Next<IncomingDialogEventArgs>("DialogTrying");
+
+            alice.Client.TerminateDialog(callerID);
+
+            bob.Next<SipRequest>("CANCEL");
+            Assert.Equal(calleeID, bob.Next<string>("DialogEnded"));
+            Assert.Equal("INVITE", alice.Next<SipResponse>("487").CSeqMethod);
+            Assert.Equal(callerID, alice.Next<string>("DialogEnded"));
+        }
+    }
+}
