@@ -721,9 +721,9 @@ namespace TORTATOR.NET.SIP {
 		public void AcceptReplacementRefer(string existingDialogID, string replacementDialogID, string contentType, string messageBody, object cookieTag) {
 			Dialog dialog1 = sipClient.GetDialog(existingDialogID);
 			Dialog dialog2 = sipClient.GetDialog(replacementDialogID);
-			// Completed is the state of the existing dialog, not Confirmed. The replacement call
-			// is answered before the old dialog is ended with BYE or CANCEL.
-			if ((dialog1 != null) && (dialog2 != null) && (dialog1.DialogState == DialogState.Completed)) {
+			// The existing dialog is a confirmed call. The replacement call is answered before the
+			// old dialog is ended with BYE.
+			if ((dialog1 != null) && (dialog2 != null) && (dialog1.DialogState == DialogState.Confirmed)) {
 				AcceptIncomingDialogInvite(replacementDialogID, contentType, messageBody, cookieTag);
 				TerminateDialog(existingDialogID);
 			}
@@ -735,7 +735,7 @@ namespace TORTATOR.NET.SIP {
 		
 		public void AcceptRefer(string dialogID) {
 			Dialog dialog = sipClient.GetDialog(dialogID);
-			if ((dialog != null) && (dialog.PendingReferTransaction != null) && (dialog.DialogState == DialogState.Completed)) {
+			if ((dialog != null) && (dialog.PendingReferTransaction != null) && (dialog.DialogState == DialogState.Confirmed)) {
 				// The 202 is followed at once by a NOTIFY with a 200 sipfrag. The NOTIFY reports
 				// success without waiting for the new call to be set up.
 				sipClient.SendResponse(dialog.PendingReferTransaction, 202, "Accepted");
@@ -750,7 +750,7 @@ namespace TORTATOR.NET.SIP {
 		
 		public void DeclineRefer(string dialogID) {
 			Dialog dialog = sipClient.GetDialog(dialogID);
-			if ((dialog != null) && (dialog.PendingReferTransaction != null) && (dialog.DialogState == DialogState.Completed)) {
+			if ((dialog != null) && (dialog.PendingReferTransaction != null) && (dialog.DialogState == DialogState.Confirmed)) {
 				sipClient.SendResponse(dialog.PendingReferTransaction, 403, "Forbidden");
 			}
 		}
@@ -1388,13 +1388,13 @@ namespace TORTATOR.NET.SIP {
 			int status = response.ReasonCodeClass;
 			
 			// ReasonCodeClass groups response codes by hundreds, so any 2xx, including 202
-			// Accepted, counts as the transfer being accepted. Every other class, including 1xx
-			// provisional responses, raises TransferDenied.
+			// Accepted, counts as the transfer being accepted. A 1xx provisional response waits
+			// for the final one; every other class raises TransferDenied.
 			if (status == 200) {
 				if (transaction.Dialog != null) {
 					RaiseTransferAcceptedEvent(transaction.Dialog.DialogID, transaction.Tag);
 				}
-			} else {
+			} else if (status != 100) {
 				if (transaction.Dialog != null) {
 					RaiseTransferDeniedEvent(transaction.Dialog.DialogID, transaction.Tag);
 				}
