@@ -183,7 +183,9 @@ namespace TORTATOR.Tests
 
                 object[] failed = alice.NextArgs("DialogFailed", 40000);
                 Assert.Equal(408, failed[1]);
-                Assert.True(silent.Available > 0);
+                IPEndPoint from = null;
+                silent.Receive(ref from);
+                Assert.True(silent.Available > 0, "the INVITE was not resent");
             }
         }
     }

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using TORTATOR.NET.SIP;
 using TORTATOR.NET.SIP.Messages;
 using Xunit;
@@ -74,6 +77,34 @@ namespace TORTATOR.Tests
             Assert.Equal(calleeID, bob.Next<string>("DialogEnded"));
             Assert.Equal("INVITE", alice.Next<SipResponse>("487").CSeqMethod);
             Assert.Equal(callerID, alice.Next<string>("DialogEnded"));
+        }
+        [Fact]
+        public void RetransmittedInviteIsOneCallAndStrayCancelIsRefused()
+        {
+            Phone bob = new Phone("bob", 15316);
+            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15318)))
+            {
+                peer.Client.ReceiveTimeout = 5000;
+                IPEndPoint from = null;
+                string invite = "INVITE sip:bob@127.0.0.1:15316 SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:15318;branch=z9hG4bKretry\r\n" +
+                    "From: <sip:peer@127.0.0.1:15318>;tag=p1\r\nTo: <sip:bob@127.0.0.1:15316>\r\nCall-ID: retry@127.0.0.1\r\nCSeq: 1 INVITE\r\nContent-Length: 0\r\n\r\n";
+                byte[] data = Encoding.ASCII.GetBytes(invite);
+                peer.Send(data, data.Length, "127.0.0.1", 15316);
+                bob.Next<SipRequest>("INVITE");
+                peer.Send(data, data.Length, "127.0.0.1", 15316);
+                bob.Next<SipRequest>("INVITE");
+                bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite");
+
+                data = Encoding.ASCII.GetBytes(invite.Replace("INVITE", "CANCEL").Replace("retry@", "stray@"));
+                peer.Send(data, data.Length, "127.0.0.1", 15316);
+                SipResponse refused;
+                do
+                {
+                    refused = new SipResponse(Encoding.ASCII.GetString(peer.Receive(ref from)));
+                } while (refused.CSeqMethod != "CANCEL");
+                Assert.Equal(481, refused.ReasonCode);
+                Assert.False(bob.Saw("IncomingDialogInvite"));
+            }
         }
     }
 }

@@ -121,5 +121,20 @@ namespace TORTATOR.Tests
             Assert.Equal("0", response.HeaderFields["Content-Length"].FieldValue);
             Assert.Equal("10.0.0.2:5070", response.sendTo);
         }
+        [Fact]
+        public void UriParsesAndWritesItsForms()
+        {
+            SIPURI uri = new SIPURI("\"Bob\" <sip:bob@127.0.0.1:5062;transport=udp>");
+
+            Assert.Equal(URIType.SIP, uri.URIType);
+            Assert.Equal("Bob", uri.DisplayName.Trim());
+            Assert.Equal("bob", uri.User);
+            Assert.Equal("127.0.0.1", uri.Host);
+            Assert.Equal(5062, uri.Port);
+            Assert.Equal("udp", uri.Parameters["transport"]);
+            Assert.Equal("sip:bob@127.0.0.1:5062", uri.BasicURIStringWithoutParameters);
+            Assert.Equal("<sip:bob@127.0.0.1:5062;transport=udp>", new SIPURI("sip:bob@127.0.0.1:5062;transport=udp").ExtendedURIStringWithParameters);
+            Assert.Equal("sip:127.0.0.1", new SIPURI("<sip:127.0.0.1>").BasicURIStringWithoutParameters);
+        }
     }
 }
