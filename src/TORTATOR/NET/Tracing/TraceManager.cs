@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Threading;
 using System.Windows.Forms;
@@ -41,8 +42,7 @@ namespace TORTATOR.NET.Tracing
 				traceData.Tables[0].Rows.Add(values);
 				if (traceForm != null)
 				{
-					TraceForm form = traceForm;
-					form.Post(delegate { form.AddRow(values); });
+					traceForm.Queue(values);
 				}
 			}
 		}
@@ -70,8 +70,7 @@ namespace TORTATOR.NET.Tracing
 				traceData.Tables[0].Clear();
 				if (traceForm != null)
 				{
-					TraceForm form = traceForm;
-					form.Post(delegate { form.List.Items.Clear(); });
+					traceForm.QueueClear();
 				}
 			}
 		}
@@ -102,21 +101,14 @@ namespace TORTATOR.NET.Tracing
 					{
 						form = new TraceForm();
 						IntPtr handle = form.Handle;
-						object[][] rows;
 						lock (syncRoot)
 						{
-							DataRowCollection kept = traceData.Tables[0].Rows;
-							rows = new object[kept.Count][];
-							for (int i = 0; i < rows.Length; i++)
+							foreach (DataRow row in traceData.Tables[0].Rows)
 							{
-								rows[i] = kept[i].ItemArray;
+								form.Queue(row.ItemArray);
 							}
 							traceForm = form;
 							uiThread = Thread.CurrentThread;
-						}
-						foreach (object[] row in rows)
-						{
-							form.AddRow(row);
 						}
 						form.Shown += delegate { shown.Set(); };
 						Application.Run(form);
@@ -195,11 +187,15 @@ namespace TORTATOR.NET.Tracing
 		}
 
 		/// <summary>
-		/// The tracing window: one list of the messages.
+		/// The tracing window: one list of the messages, filled in batches on its own thread.
 		/// </summary>
 		private class TraceForm : Form
 		{
 			public readonly ListView List = new ListView();
+			// Guarded by syncRoot.
+			private readonly List<object[]> pending = new List<object[]>();
+			private bool clearPending;
+			private bool drainPosted;
 
 			public TraceForm()
 			{
@@ -210,12 +206,31 @@ namespace TORTATOR.NET.Tracing
 				List.View = View.Details;
 				List.FullRowSelect = true;
 				List.Columns.Add("Time", 90);
-				List.Columns.Add("Type", 100);
+				List.Columns.Add("Type", 115);
 				List.Columns.Add("Title", 140);
 				List.Columns.Add("From", 130);
 				List.Columns.Add("To", 130);
 				List.Columns.Add("Description", 400);
 				Controls.Add(List);
+			}
+
+			/// <summary>
+			/// Queues a row for the list; called under syncRoot.
+			/// </summary>
+			public void Queue(object[] values)
+			{
+				pending.Add(values);
+				PostDrain();
+			}
+
+			/// <summary>
+			/// Queues the emptying of the list; called under syncRoot.
+			/// </summary>
+			public void QueueClear()
+			{
+				pending.Clear();
+				clearPending = true;
+				PostDrain();
 			}
 
 			/// <summary>
@@ -232,16 +247,50 @@ namespace TORTATOR.NET.Tracing
 				}
 			}
 
-			public void AddRow(object[] values)
+			private void PostDrain()
+			{
+				if (!drainPosted)
+				{
+					drainPosted = true;
+					Post(Drain);
+				}
+			}
+
+			private void Drain()
+			{
+				object[][] rows;
+				bool clear;
+				lock (syncRoot)
+				{
+					rows = pending.ToArray();
+					pending.Clear();
+					clear = clearPending;
+					clearPending = false;
+					drainPosted = false;
+				}
+				List.BeginUpdate();
+				if (clear)
+				{
+					List.Items.Clear();
+				}
+				List.Items.AddRange(Array.ConvertAll(rows, ToItem));
+				List.EndUpdate();
+			}
+
+			private static ListViewItem ToItem(object[] values)
 			{
 				string description = Convert.ToString(values[3]).Replace("\r", "").Replace('\n', ' ');
-				List.Items.Add(new ListViewItem(new string[] {
+				if (description.Length > 256)
+				{
+					description = description.Substring(0, 256);
+				}
+				return new ListViewItem(new string[] {
 					((DateTime)values[0]).ToString("HH:mm:ss.fff"),
 					(string)values[1],
 					Convert.ToString(values[2]),
 					Convert.ToString(values[4]),
 					Convert.ToString(values[5]),
-					description }));
+					description });
 			}
 
 			protected override void OnFormClosed(FormClosedEventArgs e)
