@@ -11,18 +11,20 @@ namespace TORTATOR.Tests
     public class CallFeatureTests
     {
         [Fact]
-        public void ForwardedCallIsResentTowardTheNewContact()
+        public void ForwardedCallRingsTheNewContact()
         {
-            Phone alice = new Phone("alice", 15320), bob = new Phone("bob", 15322);
+            Phone alice = new Phone("alice", 15320), bob = new Phone("bob", 15322), carol = new Phone("carol", 15324);
             alice.Client.InitiateDialog(alice.URI, bob.URI, "application/sdp", Phone.Sdp, null);
             string calleeID = bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite").DialogID;
             alice.Next<IncomingDialogEventArgs>("DialogTrying");
-            bob.Next<SipRequest>("INVITE");
 
-            bob.Client.ForwardIncomingDialogInvite(calleeID, new SIPURI("sip:carol@127.0.0.1:15324"));
+            bob.Client.ForwardIncomingDialogInvite(calleeID, carol.URI);
 
             Assert.Equal("<sip:carol@127.0.0.1:15324>", alice.Next<SipResponse>("302").HeaderFields["Contact"].FieldValue);
-            Assert.Equal("<sip:carol@127.0.0.1:15324>", bob.Next<SipRequest>("INVITE").HeaderFields["To"].FieldValue);
+            IncomingDialogEventArgs forwarded = carol.Next<IncomingDialogEventArgs>("IncomingDialogInvite");
+            Assert.Equal("alice", forwarded.RemoteURI.User);
+            Assert.Equal(Phone.Sdp, forwarded.MessageContent);
+            Assert.False(bob.Saw("IncomingDialogInvite"));
         }
 
         [Fact]
@@ -69,6 +71,28 @@ namespace TORTATOR.Tests
             Assert.True(started.ReInvite);
             Assert.Equal("held", started.MessageContent);
             Assert.True(bob.Next<IncomingDialogEventArgs>("DialogStarted").ReInvite);
+        }
+
+        [Fact]
+        public void CallerAnswersAndDeclinesTheCalledSidesReInvite()
+        {
+            Phone alice = new Phone("alice", 15368), bob = new Phone("bob", 15370);
+            string[] ids = alice.Call(bob);
+
+            bob.Client.ReInvite(ids[1], "application/sdp", "hold");
+            Assert.Equal("hold", alice.Next<IncomingDialogEventArgs>("DialogReInvite").MessageContent);
+            alice.Client.AcceptIncomingDialogInvite(ids[0], "application/sdp", "held", null);
+            Assert.True(bob.Next<IncomingDialogEventArgs>("DialogStarted").ReInvite);
+            Assert.True(alice.Next<IncomingDialogEventArgs>("DialogStarted").ReInvite);
+
+            bob.Client.ReInvite(ids[1], "application/sdp", "video");
+            alice.Next<IncomingDialogEventArgs>("DialogReInvite");
+            alice.Client.DeclineIncomingDialogInvite(ids[0], 488, "Not Acceptable Here");
+            Assert.Equal(488, bob.NextArgs("DialogFailed")[1]);
+
+            bob.Client.TerminateDialog(ids[1]);
+            Assert.Equal(ids[0], alice.Next<string>("DialogEnded"));
+            Assert.Equal(ids[1], bob.Next<string>("DialogEnded"));
         }
 
         [Fact]
@@ -152,23 +176,47 @@ namespace TORTATOR.Tests
         }
 
         [Fact]
-        public void SubscribeAndKeepAliveReachThePeer()
+        public void SubscribedMailboxRaisesMessageWaitingAndGetsKeepAlives()
         {
             Phone alice = new Phone("alice", 15360);
-            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15362)))
+            using (UdpClient mailbox = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15362)))
             {
-                peer.Client.ReceiveTimeout = 5000;
+                mailbox.Client.ReceiveTimeout = 5000;
                 IPEndPoint from = null;
 
                 alice.Client.SubscribeToEvent(new SIPURI("sip:mailbox@127.0.0.1:15362"), "message-summary", 3600, "application/simple-message-summary", null);
-                SipRequest subscribe = new SipRequest(Encoding.ASCII.GetString(peer.Receive(ref from)));
+                SipRequest subscribe = new SipRequest(Encoding.ASCII.GetString(mailbox.Receive(ref from)));
                 Assert.Equal(SIPMethodType.SUBSCRIBE, subscribe.SIPMethodType);
                 Assert.Equal("message-summary", subscribe.HeaderFields["Event"].FieldValue);
                 Assert.Equal("3600", subscribe.HeaderFields["Expires"].FieldValue);
                 Assert.Equal("application/simple-message-summary", subscribe.HeaderFields["Accept"].FieldValue);
+                byte[] data = Encoding.ASCII.GetBytes(subscribe.CreateResponse(200, "OK").ToString());
+                mailbox.Send(data, data.Length, from);
+
+                string[] events = { "presence\r\n\r\n", "message-summary\r\n\r\nMessages-Waiting: yes", "message-summary\r\n\r\nMessages-Waiting: no" };
+                for (int i = 0; i < events.Length; i++)
+                {
+                    string notify = "NOTIFY sip:alice@127.0.0.1:15360 SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:15362;branch=z9hG4bKmwi" + i + "\r\n" +
+                        "From: <sip:mailbox@127.0.0.1:15362>;tag=m1\r\nTo: " + subscribe.HeaderFields["From"].RawFieldValue + "\r\nCall-ID: " + subscribe.HeaderFields["Call-ID"].FieldValue +
+                        "\r\nCSeq: " + (i + 1) + " NOTIFY\r\nEvent: " + events[i];
+                    data = Encoding.ASCII.GetBytes(notify);
+                    mailbox.Send(data, data.Length, from);
+                    SipResponse ok;
+                    do
+                    {
+                        ok = new SipResponse(Encoding.ASCII.GetString(mailbox.Receive(ref from)));
+                    } while (ok.CSeqMethod != "NOTIFY");
+                    Assert.Equal(200, ok.ReasonCode);
+                }
+
+                // The presence NOTIFY came first, so the first event is the mailbox's "yes".
+                object[] waiting = alice.NextArgs("MessageWaiting");
+                Assert.Equal("sip:mailbox@127.0.0.1:15362", ((SIPURI)waiting[0]).BasicURIStringWithoutParameters);
+                Assert.Equal(true, waiting[1]);
+                Assert.Equal(false, alice.NextArgs("MessageWaiting")[1]);
 
                 alice.Client.SendKeepAlivePacket("127.0.0.1:15362");
-                Assert.Equal(new byte[3], peer.Receive(ref from));
+                Assert.Equal(new byte[3], mailbox.Receive(ref from));
                 Assert.Equal(15360, from.Port);
             }
         }

@@ -64,6 +64,21 @@ namespace TORTATOR.Tests
         }
 
         [Fact]
+        public void CallersCookieIsReportedWhenTheCallEnds()
+        {
+            Phone alice = new Phone("alice", 15376), bob = new Phone("bob", 15378);
+            alice.Client.InitiateDialog(alice.URI, bob.URI, "application/sdp", Phone.Sdp, "alice's call");
+            string calleeID = bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite").DialogID;
+            bob.Client.AcceptIncomingDialogInvite(calleeID, "application/sdp", Phone.Sdp, "bob's call");
+            bob.Next<IncomingDialogEventArgs>("DialogStarted");
+
+            bob.Client.TerminateDialog(calleeID);
+
+            Assert.Equal("bob's call", bob.NextArgs("DialogEnded")[1]);
+            Assert.Equal("alice's call", alice.NextArgs("DialogEnded")[1]);
+        }
+
+        [Fact]
         public void CancelEndsARingingCall()
         {
             Phone alice = new Phone("alice", 15312), bob = new Phone("bob", 15314);

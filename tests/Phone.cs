@@ -27,11 +27,12 @@ namespace TORTATOR.Tests
             Client.DialogStarted += (s, e) => Add("DialogStarted", e);
             Client.DialogReInvite += (s, e) => Add("DialogReInvite", e);
             Client.DialogFailed += (id, code, text, cookie) => Add("DialogFailed", id, code, text);
-            Client.DialogEnded += (id, cookie) => Add("DialogEnded", id);
+            Client.DialogEnded += (id, cookie) => Add("DialogEnded", id, cookie);
             Client.InfoRequestReceived += (id, type, content) => Add("InfoRequestReceived", id, type, content);
             Client.IncomingReferRequestReceived += (id, referTo, referredBy) => Add("IncomingReferRequestReceived", id, referTo, referredBy);
             Client.TransferAccepted += (id, cookie) => Add("TransferAccepted", id);
             Client.TransferDenied += (id, cookie) => Add("TransferDenied", id);
+            Client.MessageWaiting += (mailbox, waiting) => Add("MessageWaiting", mailbox, waiting);
             Client.TransportLayer.PreprocessIncomingRequest += (s, e) => Add(e.Request.Method, e.Request);
             Client.TransportLayer.PreprocessIncomingResponse += (s, e) => Add(e.Response.ReasonCode.ToString(), e.Response);
         }

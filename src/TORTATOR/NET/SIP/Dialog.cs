@@ -56,12 +56,14 @@ namespace TORTATOR.NET.SIP
 		}
 
 		/// <summary>
-		/// The calling side's dialog, made from an answer to its INVITE that carries a To tag.
+		/// The calling side's dialog, made from an answer to its INVITE that carries a To tag. It
+		/// keeps the cookie of that INVITE.
 		/// </summary>
 		public Dialog(SIPClientTransaction transaction, SipResponse response)
 		{
 			SipRequest request = transaction.Request;
 			clientTransaction = transaction;
+			tag = transaction.Tag;
 			Initialize(transaction, request);
 
 			localTag = GetTag(request.HeaderFields["From"]);

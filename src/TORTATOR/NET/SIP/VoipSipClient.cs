@@ -453,15 +453,14 @@ namespace TORTATOR.NET.SIP {
 					
 					sipClient.SendResponse(incomingDialog.ServerTransaction, acceptResponse);
 				} else if ((incomingDialog.DialogState == DialogState.Completed) || (incomingDialog.DialogState == DialogState.Confirmed)) {
-					// A re-INVITE is answered using the stored PendingReInviteTransaction's
-					// request, but the response is passed to ServerTransaction, the transaction of
-					// the original INVITE.
+					// A re-INVITE is answered on the stored PendingReInviteTransaction, which
+					// either side of the call may hold.
 					SipResponse acceptResponse = incomingDialog.GenerateResponse(incomingDialog.PendingReInviteTransaction.Request, 200, "OK", contentType, messageBody);
 					
 					incomingDialog.UpdateDialog(incomingDialog.PendingReInviteTransaction, acceptResponse);
 					incomingDialog.Tag = cookieTag;
 					
-					sipClient.SendResponse(incomingDialog.ServerTransaction, acceptResponse);
+					sipClient.SendResponse(incomingDialog.PendingReInviteTransaction, acceptResponse);
 				}
 				
 				// add the dialog to the pending acks list for a pending disconnect/connect
@@ -513,11 +512,11 @@ namespace TORTATOR.NET.SIP {
 					SipResponse busyResponse = incomingDialog.GenerateResponse(incomingDialog.ServerTransaction.Request, reasonCode, reasonPhrase);
 					sipClient.SendResponse(incomingDialog.ServerTransaction, busyResponse);
 					sipClient.RemoveDialog(incomingDialog);
-				} else if (incomingDialog.DialogState == DialogState.Completed) {
+				} else if (incomingDialog.DialogState == DialogState.Confirmed) {
 					// Declining a re-INVITE leaves the existing call in place; no dialog is
 					// removed.
 					SipResponse busyResponse = incomingDialog.PendingReInviteTransaction.Request.CreateResponse(reasonCode, reasonPhrase);
-					sipClient.SendResponse(incomingDialog.ServerTransaction, busyResponse);
+					sipClient.SendResponse(incomingDialog.PendingReInviteTransaction, busyResponse);
 				}
 			}
 		}
@@ -1246,9 +1245,10 @@ namespace TORTATOR.NET.SIP {
 				}
 			} else { // a new NOTIFY sent out of the blue as specified by events
 				if (request.HeaderFields.Contains("Event")) {
-					// The result of the comparison is discarded, and no MessageWaiting event is
-					// raised from this handler.
-					String.Compare(request.HeaderFields["Event"].FieldValue, "message-summary", true);
+					// A mailbox's message-summary (RFC 3842) tells whether messages are waiting.
+					if (String.Compare(request.HeaderFields["Event"].FieldValue, "message-summary", true) == 0) {
+						RaiseMessageWaitingEvent(new SIPURI(request.HeaderFields["From"].FieldValue), Regex.IsMatch(request.MessageBody, @"Messages-Waiting:\s*yes", RegexOptions.IgnoreCase));
+					}
 				}
 			}
 		}
@@ -1448,12 +1448,14 @@ namespace TORTATOR.NET.SIP {
 				case 300:
 					if (transaction.Dialog != null) {
 						if (response.HeaderFields.Contains("Contact")) {
-							// The redirect target is copied into the To header only; the
-							// Request-URI of the resend stays unchanged. The resend uses the same
+							// The redirect target becomes the To header and the Request-URI, and the
+							// next hop is chosen from it again. The resend uses the same
 							// transaction tag.
 							transaction.Request.HeaderFields["To"].CopyValueWithParametersFrom(response.HeaderFields["Contact"]);
+							transaction.Request.RequestURI = new SIPURI(response.HeaderFields["Contact"].FieldValue);
+							transaction.Request.sendTo = "";
 							
-							sipClient.ResendRequest(transaction.Request, transaction.Tag);
+							sipClient.SendRequest(transaction.Request, transaction.Tag);
 						} else {
 							RaiseDialogFailedEvent(transaction.Dialog.DialogID, response.ReasonCode, response.ReasonPhrase, transaction.Tag);
 						}
