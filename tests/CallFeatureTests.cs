@@ -48,10 +48,11 @@ namespace TORTATOR.Tests
             Phone alice = new Phone("alice", 15330), bob = new Phone("bob", 15332);
             string[] ids = alice.Call(bob);
 
-            alice.Client.SendINFOMessage(ids[0], "application/dtmf-relay", "Signal=5");
+            alice.Client.SendINFOMessage(ids[0], "text/plain", "Grüße");
 
             object[] info = bob.NextArgs("InfoRequestReceived");
-            Assert.Equal(new object[] { ids[1], "application/dtmf-relay", "Signal=5" }, info);
+            Assert.Equal(new object[] { ids[1], "text/plain", "Grüße" }, info);
+            Assert.Equal("7", bob.Next<SipRequest>("INFO").HeaderFields["Content-Length"].FieldValue);
         }
 
         [Fact]

@@ -94,6 +94,47 @@ namespace TORTATOR.Tests
             Assert.Equal(callerID, alice.Next<string>("DialogEnded"));
         }
         [Fact]
+        public void CallThatRangLongWaitsForItsAckFromTheAnswer()
+        {
+            Phone bob = new Phone("bob", 15380);
+            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15382)))
+            {
+                peer.Client.ReceiveTimeout = 5000;
+                IPEndPoint from = null;
+                string invite = "INVITE sip:bob@127.0.0.1:15380 SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:15382;branch=z9hG4bKlong\r\n" +
+                    "From: <sip:peer@127.0.0.1:15382>;tag=p1\r\nTo: <sip:bob@127.0.0.1:15380>\r\nCall-ID: long@127.0.0.1\r\nCSeq: 1 INVITE\r\nContent-Length: 0\r\n\r\n";
+                byte[] data = Encoding.ASCII.GetBytes(invite);
+                peer.Send(data, data.Length, "127.0.0.1", 15380);
+                string calleeID = bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite").DialogID;
+
+                System.Threading.Thread.Sleep(10500);
+                bob.Client.AcceptIncomingDialogInvite(calleeID, null);
+                SipResponse ok;
+                do
+                {
+                    ok = new SipResponse(Encoding.ASCII.GetString(peer.Receive(ref from)));
+                } while (ok.ReasonCode != 200);
+
+                // Nothing for longer than one tick of the 2-second ACK timer: no BYE.
+                peer.Client.ReceiveTimeout = 2500;
+                string sent = "";
+                try
+                {
+                    while (true) sent += Encoding.ASCII.GetString(peer.Receive(ref from));
+                }
+                catch (SocketException)
+                {
+                }
+                Assert.DoesNotContain("BYE", sent);
+                string ack = "ACK sip:bob@127.0.0.1:15380 SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:15382;branch=z9hG4bKlongack\r\n" +
+                    "From: <sip:peer@127.0.0.1:15382>;tag=p1\r\nTo: " + ok.HeaderFields["To"].RawFieldValue + "\r\nCall-ID: long@127.0.0.1\r\nCSeq: 1 ACK\r\nContent-Length: 0\r\n\r\n";
+                data = Encoding.ASCII.GetBytes(ack);
+                peer.Send(data, data.Length, "127.0.0.1", 15380);
+                Assert.Equal(calleeID, bob.Next<IncomingDialogEventArgs>("DialogStarted").DialogID);
+            }
+        }
+
+        [Fact]
         public void RetransmittedInviteIsOneCallAndStrayCancelIsRefused()
         {
             Phone bob = new Phone("bob", 15316);
@@ -108,9 +149,16 @@ namespace TORTATOR.Tests
                 bob.Next<SipRequest>("INVITE");
                 peer.Send(data, data.Length, "127.0.0.1", 15316);
                 bob.Next<SipRequest>("INVITE");
-                bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite");
+                // The RFC 3261 branch is the transaction's key, and so the called side's dialog ID.
+                string calleeID = bob.Next<IncomingDialogEventArgs>("IncomingDialogInvite").DialogID;
+                Assert.Equal("z9hG4bKretry", calleeID);
 
-                data = Encoding.ASCII.GetBytes(invite.Replace("INVITE", "CANCEL").Replace("retry@", "stray@"));
+                // After the final answer the transaction stays, so a resent INVITE is no new call.
+                bob.Client.DeclineIncomingDialogInvite(calleeID);
+                peer.Send(data, data.Length, "127.0.0.1", 15316);
+                bob.Next<SipRequest>("INVITE");
+
+                data = Encoding.ASCII.GetBytes(invite.Replace("INVITE", "CANCEL").Replace("retry", "stray"));
                 peer.Send(data, data.Length, "127.0.0.1", 15316);
                 SipResponse refused;
                 do

@@ -1,4 +1,8 @@
+using System;
+using System.Net;
+using System.Threading;
 using TORTATOR.NET.SIP;
+using TORTATOR.NET.SIP.Utils;
 using TORTATOR.NET.SIP.Messages;
 using TORTATOR.NET.SIP.Messages.Headers;
 using Xunit;
@@ -135,6 +139,28 @@ namespace TORTATOR.Tests
             Assert.Equal("sip:bob@127.0.0.1:5062", uri.BasicURIStringWithoutParameters);
             Assert.Equal("<sip:bob@127.0.0.1:5062;transport=udp>", new SIPURI("sip:bob@127.0.0.1:5062;transport=udp").ExtendedURIStringWithParameters);
             Assert.Equal("sip:127.0.0.1", new SIPURI("<sip:127.0.0.1>").BasicURIStringWithoutParameters);
+            Assert.Equal("sip:bob:secret@127.0.0.1:5062", new SIPURI(URIType.SIP, "", "bob", "secret", "127.0.0.1", 5062).BasicURIStringWithoutParameters);
+        }
+
+        [Fact]
+        public void HostStringsResolveWithOrWithoutAPort()
+        {
+            Assert.Equal(IPAddress.Loopback, DNSUtils.GetHostIPAddress("127.0.0.1:5060"));
+            Assert.Equal(IPAddress.IPv6Loopback, DNSUtils.GetHostIPAddress("::1"));
+        }
+
+        [Fact]
+        public void DuplicateTransactionLeavesTheCollectionUsable()
+        {
+            SIPTransactionCollection transactions = new SIPTransactionCollection();
+            SIPServerTransaction transaction = new SIPServerTransaction(new SipRequest(Invite), "id");
+            transactions.Add(transaction);
+            Assert.Throws<ArgumentException>(() => transactions.Add(transaction));
+
+            Thread other = new Thread(() => transactions.Remove(transaction));
+            other.Start();
+            Assert.True(other.Join(2000), "the collection stayed locked");
+            Assert.False(transactions.Contains("id"));
         }
     }
 }

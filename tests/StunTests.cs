@@ -22,12 +22,12 @@ namespace TORTATOR.Tests
         }
 
         [Fact]
-        public void GetNATMappingReportsFullConeAndMappedAddress()
+        public void GetNATMappingReportsNoNATAndMappedAddress()
         {
-            // IPAddress == compares references, so the no-NAT branch is skipped; the change
-            // request is then answered from 127.0.0.2:3479, which the Any-bound socket receives.
+            // The mapped address is the one this host sends from, and the change request is
+            // answered from 127.0.0.2:3479, which the Any-bound socket receives.
             var info = Map(15500, "127.0.0.1");
-            Assert.Equal(NATType.FullCone, info.NATType);
+            Assert.Equal(NATType.None, info.NATType);
             Assert.Equal("127.0.0.1", info.ExternalIPAddress);
             Assert.Equal(15500, info.ExternalPort);
         }
@@ -44,6 +44,12 @@ namespace TORTATOR.Tests
         {
             // nothing listens on 3477: nine sends, about 9.5 s of timeouts
             Assert.Equal(NATType.NotConnected, Map(15502, "127.0.0.1:3477").NATType);
+        }
+
+        [Fact]
+        public void SilentServerIsPassedForTheNext()
+        {
+            Assert.Equal(NATType.None, Map(15503, "127.0.0.1:3477;127.0.0.1").NATType);
         }
     }
 }

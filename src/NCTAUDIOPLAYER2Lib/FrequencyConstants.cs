@@ -9,7 +9,7 @@ namespace NCTAUDIOPLAYER2Lib
         FQ_11_KHZ = 0x2b11,
         FQ_12_KHZ = 0x2ee0,
         FQ_16_KHZ = 0x3e80,
-        FQ_22_KHZ = 0x56ee,
+        FQ_22_KHZ = 0x5622,
         FQ_24_KHZ = 0x5dc0,
         FQ_32_KHZ = 0x7d00,
         FQ_44_KHZ = 0xac44,

@@ -366,6 +366,28 @@ namespace NCTAUDIOPLAYER2Lib
 
 		private void Dispose(Boolean disposing)
 		{
+			// Sinks still attached are unadvised and the connection point is released.
+			Monitor.Enter(this);
+
+			try
+			{
+				if (m_ConnectionPoint != null)
+				{
+					foreach (_IAudioPlayer2Events_SinkHelper sinkHelper in m_aEventSinkHelpers)
+					{
+						m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+					}
+					Marshal.ReleaseComObject(m_ConnectionPoint);
+					m_ConnectionPoint = null;
+					m_aEventSinkHelpers = null;
+				}
+			}
+
+			finally
+			{
+				Monitor.Exit(this);
+			}
+
 			if (disposing)
 			{
 				GC.SuppressFinalize(this);

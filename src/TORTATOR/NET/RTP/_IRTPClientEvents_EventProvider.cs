@@ -488,13 +488,36 @@ namespace TORTATOR.NET.RTP
         }
         
             /// <summary>
-            /// Dispose runs Finalize directly and then calls SuppressFinalize. This stops the
+            /// Dispose releases the sinks and then calls SuppressFinalize. This stops the
             /// runtime from running the finalizer a second time when the object is collected.
             /// </summary>
             public void Dispose()
         {
-            this.Finalize();
+            this.ReleaseSinks();
             GC.SuppressFinalize(this);
+        }
+
+        ~_IRTPClientEvents_EventProvider()
+        {
+            this.ReleaseSinks();
+        }
+
+        // Unadvises every sink that is still attached and releases the connection point.
+        private void ReleaseSinks()
+        {
+            lock(this)
+            {
+                if (m_ConnectionPoint != null)
+                {
+                    foreach (_IRTPClientEvents_SinkHelper EventSinkHelper in m_aEventSinkHelpers)
+                    {
+                        m_ConnectionPoint.Unadvise(EventSinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
         }
         
     }

@@ -30,6 +30,7 @@ namespace TORTATOR.NET.SIP
 		private SipRequest originalRequest;
 		private object tag;
 		private DateTime dialogCreateTime = DateTime.Now;
+		private DateTime acceptTime;
 
 		/// <summary>
 		/// The called side's dialog, made when the first answer with a To tag goes out.
@@ -235,6 +236,15 @@ namespace TORTATOR.NET.SIP
 
 		public DateTime DialogCreateTime{
 			get{ return dialogCreateTime; }
+		}
+
+		/// <summary>
+		/// When this side last sent a 200 OK to an INVITE of the dialog and began to wait for its
+		/// ACK.
+		/// </summary>
+		public DateTime AcceptTime{
+			get{ return acceptTime; }
+			set{ acceptTime = value; }
 		}
 
 		#endregion

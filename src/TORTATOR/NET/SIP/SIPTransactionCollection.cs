@@ -7,7 +7,7 @@ namespace TORTATOR.NET.SIP
 {
     /// <summary>
     /// Pending transactions keyed by TransactionID. Adding a duplicate ID throws from the
-    /// dictionary, and the mutex is then never released.
+    /// dictionary, and the mutex is released all the same.
     /// </summary>
     class SIPTransactionCollection : DictionaryBase
     {
@@ -23,8 +23,14 @@ namespace TORTATOR.NET.SIP
             // Writes are serialised by the mutex, but the indexer and Contains read without taking
             // it.
             mutex.WaitOne();
-            Dictionary.Add(sipTransaction.TransactionID, sipTransaction);
-            mutex.ReleaseMutex();
+            try
+            {
+                Dictionary.Add(sipTransaction.TransactionID, sipTransaction);
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
         public SIPTransaction this[string transactionID]
@@ -42,6 +48,25 @@ namespace TORTATOR.NET.SIP
         public void Remove(SIPTransaction sipTransaction)
         {
             Remove(sipTransaction.TransactionID);
+        }
+
+        /// <summary>
+        /// A copy of the transactions, taken under the mutex, that may be walked while others
+        /// add and remove.
+        /// </summary>
+        public SIPTransaction[] ToArray()
+        {
+            mutex.WaitOne();
+            try
+            {
+                SIPTransaction[] transactions = new SIPTransaction[Count];
+                Dictionary.Values.CopyTo(transactions, 0);
+                return transactions;
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
         public bool Contains(string transactionID)

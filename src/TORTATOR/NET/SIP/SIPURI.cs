@@ -119,11 +119,12 @@ namespace TORTATOR.NET.SIP
                         }
 
                         // Splitting an empty parameter string yields one empty item, which fails
-                        // the match and adds nothing.
+                        // the match and adds nothing. A flag parameter such as "lr" has no "="
+                        // and is kept with an empty value.
                         foreach (String parameter in Regex.Split(parameters, ";", RegexOptions.Compiled))
                         {
                             uriTypeMatch = Regex.Match(parameter,
-                                           @"^(?<ParamName>.*?)\s*=\s*(?<ParamValue>.*)",
+                                           @"^(?<ParamName>[^=]+?)\s*(?:=\s*(?<ParamValue>.*))?$",
                                            RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace |
                                            RegexOptions.Compiled);
                             if (uriTypeMatch.Success)
@@ -159,18 +160,18 @@ namespace TORTATOR.NET.SIP
                     sipURIStringBuilder.AppendFormat(CultureInfo.InvariantCulture, "{0}", user);
                 }
 
-                // The password is written straight before the host, with no separator, and only
-                // the "@" after a non-empty user divides them.
+                // The password follows the user after a colon ("user:password@host"), and the
+                // "@" after a non-empty user divides them from the host.
                 if (password.Length > 0 || host.Length > 0)
                 {
                     if (user.Length > 0)
                     {
-                        sipURIStringBuilder.Append("@");
-                    }
+                        if (password.Length > 0)
+                        {
+                            sipURIStringBuilder.Append(":").Append(password);
+                        }
 
-                    if (password.Length > 0)
-                    {
-                        sipURIStringBuilder.Append(password);
+                        sipURIStringBuilder.Append("@");
                     }
 
                     sipURIStringBuilder.Append(host);
@@ -192,10 +193,10 @@ namespace TORTATOR.NET.SIP
             {
                 String result = BasicURIStringWithoutParameters;
                 // Keys are emitted in insertion order; a key added twice gives one entry whose
-                // value is the comma-joined values.
+                // value is the comma-joined values, and a flag with an empty value has no "=".
                 for (int parameterIndex = 0; parameterIndex < parameters.Count; parameterIndex++)
                 {
-                    result += ";" + parameters.Keys[parameterIndex] + "=" + parameters[parameters.Keys[parameterIndex]];
+                    result += ";" + parameters.Keys[parameterIndex] + (parameters[parameters.Keys[parameterIndex]].Length > 0 ? "=" + parameters[parameters.Keys[parameterIndex]] : "");
                 }
                 return result;
             }

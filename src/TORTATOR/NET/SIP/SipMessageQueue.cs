@@ -5,14 +5,17 @@ using TORTATOR.NET.SIP.Messages;
 namespace TORTATOR.NET.SIP
 {
     /// <summary>
-    /// Typed wrapper over Queue that lets callers chain on the message just queued. It has no
-    /// locking of its own.
+    /// Typed wrapper over Queue that lets callers chain on the message just queued. Many threads
+    /// queue and the transport's send thread takes, so both hold the queue's SyncRoot.
     /// </summary>
     class SipMessageQueue : Queue
     {
         public SipMessage Enqueue(SipMessage sipMessage)
         {
-            base.Enqueue(sipMessage);
+            lock (this.SyncRoot)
+            {
+                base.Enqueue(sipMessage);
+            }
             return sipMessage;
         }
 
@@ -21,7 +24,10 @@ namespace TORTATOR.NET.SIP
         /// </summary>
         public new SipMessage Dequeue()
         {
-            return (SipMessage)base.Dequeue();
+            lock (this.SyncRoot)
+            {
+                return (SipMessage)base.Dequeue();
+            }
         }
     }
 }

@@ -161,8 +161,11 @@ namespace TORTATOR.NET.SIP
 			// The transaction is added before sending, so a fast response can already be matched
 			// to it.
 			clientTransactionMutex.WaitOne();
-			clientTransactions.Add(transaction);
-			clientTransactionMutex.ReleaseMutex();
+			try{
+				clientTransactions.Add(transaction);
+			}finally{
+				clientTransactionMutex.ReleaseMutex();
+			}
 
 			msgTrans.SendSipRequest(request);
 
@@ -171,8 +174,8 @@ namespace TORTATOR.NET.SIP
 
 		/// <summary>
 		/// Records and sends a response. Any final (non-1xx) response completes the server
-		/// transaction and removes it, so a retransmitted request afterwards is handled as a new
-		/// transaction.
+		/// transaction, which stays for timer D so that a retransmitted request or the ACK of a
+		/// non-2xx answer is absorbed; the timer then removes it.
 		/// </summary>
 		public void SendResponse(SIPServerTransaction serverTransaction, SipResponse response)
 		{
@@ -194,8 +197,8 @@ namespace TORTATOR.NET.SIP
 			// ReasonCodeClass rounds down to the hundred. Example: 183 gives 100, and 486 gives
 			// 400.
 			if(response.ReasonCodeClass != 100){
+				serverTransaction.CompletionTime = DateTime.Now;
 				serverTransaction.TransactionState = ServerTransactionState.Completed;
-				serverTransactions.Remove(serverTransaction);
 			}
 		}
 
@@ -257,7 +260,7 @@ namespace TORTATOR.NET.SIP
 					// Per rfc3261 only UA's on older SIP systems (prior to rfc3261) will use the 
 					// transport thru to tag and the other tags to identify the transaction. Otherwise 
 					// we generate the hash based on the dialog info in the CANCEL request.
-					if(request.HeaderFields.Contains("Via") && request.HeaderFields["Via"].ContainsParameter("branch") && request.HeaderFields["Via"].Parameters["branch"].StartsWith("z9hG4bk")){
+					if(request.HeaderFields.Contains("Via") && request.HeaderFields["Via"].ContainsParameter("branch") && request.HeaderFields["Via"].Parameters["branch"].StartsWith("z9hG4bK")){
 						origTransactionID = request.HeaderFields["Via"].Parameters["branch"];
 					}else{
 						string cancelRequestURI = request.RequestURI.BasicURIStringWithoutParameters;
@@ -269,7 +272,7 @@ namespace TORTATOR.NET.SIP
 						
 						string cancelFrom = "";
 						if(request.HeaderFields["From"].ContainsParameter("tag")){
-							cancelTo = request.HeaderFields["From"].Parameters["tag"];
+							cancelFrom = request.HeaderFields["From"].Parameters["tag"];
 						}
 
 						string cancelCallID = request.HeaderFields["Call-ID"].FieldValue;
@@ -421,7 +424,8 @@ namespace TORTATOR.NET.SIP
 		/// <summary>
 		/// Runs every 100 ms. It removes Terminated transactions, moves Completed ones to
 		/// Terminated after D (INVITE) or T4 (others), times out requests still pending after
-		/// maxTimerValue, and otherwise retransmits with a doubling gap.
+		/// maxTimerValue, and otherwise retransmits with a doubling gap. Completed server
+		/// transactions are removed after D.
 		/// </summary>
 		private static void clientTransactionTimer_Elapsed(object state)
 		{
@@ -500,6 +504,13 @@ namespace TORTATOR.NET.SIP
 			}
 
 			transLayer.clientTransactionMutex.ReleaseMutex();
+
+			// Completed server transactions go once timer D has passed since their final answer.
+			foreach(SIPServerTransaction serverTransaction in transLayer.serverTransactions.ToArray()){
+				if(serverTransaction.TransactionState == ServerTransactionState.Completed && (DateTime.Now - serverTransaction.CompletionTime).TotalMilliseconds >= TimerDValue){
+					transLayer.serverTransactions.Remove(serverTransaction);
+				}
+			}
 		}
 
 		private void RaiseTransactionTimeout(SIPClientTransaction transaction)
@@ -554,8 +565,10 @@ namespace TORTATOR.NET.SIP
 			// Per rfc3261 only UA's on older SIP systems (prior to rfc3261) will use the 
 			// transport thru to tag and the other tags to identify the transaction. Otherwise 
 			// we generate the hash based on the dialog info in the request.
-			if(sipRequest.HeaderFields.Contains("Via") && sipRequest.HeaderFields["Via"].ContainsParameter("branch") && sipRequest.HeaderFields["Via"].Parameters["branch"].StartsWith("z9hG4bk")){
-				return sipRequest.HeaderFields["Via"].Parameters["branch"];
+			if(sipRequest.HeaderFields.Contains("Via") && sipRequest.HeaderFields["Via"].ContainsParameter("branch") && sipRequest.HeaderFields["Via"].Parameters["branch"].StartsWith("z9hG4bK")){
+				// A CANCEL carries the branch of the INVITE it cancels, so its own transaction
+				// takes a "CANCEL" suffix, as on the client side.
+				return sipRequest.HeaderFields["Via"].Parameters["branch"] + (sipRequest.SIPMethodType == SIPMethodType.CANCEL ? "CANCEL" : "");
 			}else{
 				// Generate the transaction ID per rfc2543 compliance:
 				if(sipRequest.SIPMethodType == SIPMethodType.INVITE){
@@ -568,7 +581,7 @@ namespace TORTATOR.NET.SIP
 					
 					string cFrom = "";
 					if(sipRequest.HeaderFields["From"].ContainsParameter("tag")){
-						to = sipRequest.HeaderFields["From"].Parameters["tag"];
+						cFrom = sipRequest.HeaderFields["From"].Parameters["tag"];
 					}
 
 					string cCallID = sipRequest.HeaderFields["Call-ID"].FieldValue;
@@ -586,7 +599,7 @@ namespace TORTATOR.NET.SIP
 					
 					string cFrom = "";
 					if(sipRequest.HeaderFields["From"].ContainsParameter("tag")){
-						to = sipRequest.HeaderFields["From"].Parameters["tag"];
+						cFrom = sipRequest.HeaderFields["From"].Parameters["tag"];
 					}
 
 					string cCallID = sipRequest.HeaderFields["Call-ID"].FieldValue;

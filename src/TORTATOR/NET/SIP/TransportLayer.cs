@@ -50,7 +50,8 @@ namespace TORTATOR.NET.SIP
         private Thread incomingMessageThread;
         private SipMessageQueue outgoingQueue;
         /// <summary>
-        /// Filled by the receive thread and drained by the message thread without a lock.
+        /// Filled by the receive thread and drained by the message thread, through a
+        /// synchronized wrapper.
         /// </summary>
         private Queue incomingQueue;
         #endregion
@@ -66,7 +67,7 @@ namespace TORTATOR.NET.SIP
         private void Initialize()
         {
             this.outgoingQueue = new SipMessageQueue();
-            this.incomingQueue = new Queue();
+            this.incomingQueue = Queue.Synchronized(new Queue());
             this.UpdateLocalAddressBinding(this.localAddress);
         }
         #endregion
@@ -266,7 +267,7 @@ namespace TORTATOR.NET.SIP
                     // looped back to ourselves is not handled.
                     if (String.Compare(((IPEndPoint)dataIn.RemoteEndPoint).Address.ToString(), this.localAddress, true) != 0 || ((IPEndPoint)dataIn.RemoteEndPoint).Port != this.localPort)
                     {
-                        dataIn.SipMessage = System.Text.ASCIIEncoding.ASCII.GetString(this.receiveBuffer, 0, dataReceived);
+                        dataIn.SipMessage = System.Text.Encoding.UTF8.GetString(this.receiveBuffer, 0, dataReceived);
 
                         // Keep-alive and blank datagrams reduce to nothing once NULs and CRLFs are
                         // trimmed, and are dropped here.
@@ -310,7 +311,7 @@ namespace TORTATOR.NET.SIP
                         try
                         {
                             string message = request.ToString();
-                            byte[] messageData = System.Text.ASCIIEncoding.ASCII.GetBytes(message);
+                            byte[] messageData = System.Text.Encoding.UTF8.GetBytes(message);
 
                             this.udpSocket.SendTo(messageData, remoteEP);
 

@@ -463,8 +463,12 @@ namespace TORTATOR.NET.SIP {
 					sipClient.SendResponse(incomingDialog.PendingReInviteTransaction, acceptResponse);
 				}
 				
-				// add the dialog to the pending acks list for a pending disconnect/connect
-				pendingDialogAcks.Add(incomingDialog);
+				// add the dialog to the pending acks list for a pending disconnect/connect; its ACK
+				// is awaited from now on
+				incomingDialog.AcceptTime = DateTime.Now;
+				lock (pendingDialogAcks) {
+					pendingDialogAcks.Add(incomingDialog);
+				}
 			}
 		}
 		/// <summary>
@@ -601,8 +605,10 @@ namespace TORTATOR.NET.SIP {
 			if (dialog != null) {
 				// Removing the dialog here first keeps the ack timer from calling TerminateDialog
 				// on it a second time.
-				if (pendingDialogAcks.Contains(dialog)) {
-					pendingDialogAcks.Remove(dialog);
+				lock (pendingDialogAcks) {
+					if (pendingDialogAcks.Contains(dialog)) {
+						pendingDialogAcks.Remove(dialog);
+					}
 				}
 				
 				// Confirmed or Completed dialogs are ended with BYE. An early outgoing dialog is
@@ -1296,8 +1302,10 @@ namespace TORTATOR.NET.SIP {
 					
 					// Taking the dialog off pendingDialogAcks stops the 10-second timer from
 					// hanging up a call whose ACK arrived in time.
-					if (pendingDialogAcks.Contains(dialog)) {
-						pendingDialogAcks.Remove(dialog);
+					lock (pendingDialogAcks) {
+						if (pendingDialogAcks.Contains(dialog)) {
+							pendingDialogAcks.Remove(dialog);
+						}
 					}
 					
 					RaiseDialogStartedEvent(dialog.DialogID, null, dialog.RemoteURI, request.SentFrom, request.SentFromPort, dialog.LocalURI, contentType, dialog.OriginalRequest.MessageBody, reInvite, dialog.Tag);
@@ -1590,20 +1598,21 @@ namespace TORTATOR.NET.SIP {
 			VoipSipClient thisEA = (VoipSipClient)state;
 			
 			// Runs on a thread-pool thread every 2 seconds, starting immediately, while the public
-			// methods add to and remove from pendingDialogAcks on other threads. TerminateDialog,
-			// called below, removes the dialog from this same list, so the next entry moves into
-			// slot i and is not looked at until the next tick.
-			for (int i = 0; i< thisEA.pendingDialogAcks.Count; i++) {
-				Dialog dialog = thisEA.pendingDialogAcks[i];
+			// methods add to and remove from pendingDialogAcks on other threads under its lock.
+			// The scan walks a copy, so TerminateDialog, called below, may remove from the list.
+			Dialog[] pendingDialogs;
+			lock (thisEA.pendingDialogAcks) {
+				pendingDialogs = thisEA.pendingDialogAcks.ToArray();
+			}
+			for (int i = 0; i< pendingDialogs.Length; i++) {
+				Dialog dialog = pendingDialogs[i];
 				// Dialogs already in Confirmed state are left alone here; they leave the list when
 				// their ACK arrives or when TerminateDialog runs.
 				if ((dialog.DialogState == DialogState.Early) || (dialog.DialogState == DialogState.Completed) || (dialog.DialogState == DialogState.Terminated)) {
-					// The age is measured from DialogCreateTime, not from when the 200 OK went
-					// out. A call that rang for 8 seconds before being accepted therefore has only
-					// about 2 seconds left for its ACK, and one that rang longer than 10 seconds
-					// is ended on the next tick after acceptance. With a 2-second timer period, a
-					// dialog can live for up to about 12 seconds past the limit being reached.
-					if ((DateTime.Now - dialog.DialogCreateTime).TotalSeconds > 10) { // timeout after 10 seconds
+					// The age is measured from AcceptTime, when the 200 OK went out, so how long
+					// the call rang does not count. With a 2-second timer period, a dialog can
+					// live for up to about 12 seconds before it is ended.
+					if ((DateTime.Now - dialog.AcceptTime).TotalSeconds > 10) { // timeout after 10 seconds
 						thisEA.TerminateDialog(dialog.DialogID);
 					}
 				}

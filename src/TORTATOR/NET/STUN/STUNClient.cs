@@ -47,7 +47,17 @@ namespace TORTATOR.NET.STUN
 				SocketType.Dgram,
 				ProtocolType.Udp);
 			IPEndPoint localEP = new IPEndPoint(IPAddress.Any, localPort);
-			udpSocket.Bind(localEP);
+			try
+			{
+				udpSocket.Bind(localEP);
+			}
+			catch (SocketException)
+			{
+				//the local port is taken: no server can be asked. Notify
+				udpSocket.Close();
+				RaiseNATMappingInfoReadyEvent(resultingNATInfo, cookie);
+				return;
+			}
 			
 			//loop through every server
 			string[] stunServers = STUNServer.Split(new Char[] {';'});
@@ -74,11 +84,9 @@ namespace TORTATOR.NET.STUN
 
 					if (receivedSTUNMessage == null)
 					{
-						//NAT is not reachable. Notify
+						//NAT is not reachable through this server. Try the next one
 						resultingNATInfo.NATType = NATType.NotConnected;
-						udpSocket.Close();
-                        RaiseNATMappingInfoReadyEvent(resultingNATInfo, cookie);
-						return;
+						continue;
 					}
 
 					STUNMessageAttribute changedAddress = receivedSTUNMessage.GetAttribute(STUNAttributeType.ChangedAddress);
@@ -87,7 +95,13 @@ namespace TORTATOR.NET.STUN
 					resultingNATInfo.ExternalPort = receivedEP.Port;
 
 					stunRequest.AddAttribute(STUNAttributeType.ChangeRequest, CreateChangeRequestAttributeValue(true,true));
-					if (receivedEP.Address == localEP.Address && receivedEP.Port == localEP.Port)
+					//the socket is bound to any address, so the address it sends from toward the
+					//server is read from a second socket connected there
+					Socket routeSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+					routeSocket.Connect(stunEndPoint);
+					IPAddress localAddress = ((IPEndPoint)routeSocket.LocalEndPoint).Address;
+					routeSocket.Close();
+					if (receivedEP.Address.Equals(localAddress) && receivedEP.Port == localEP.Port)
 					{
 						receivedSTUNMessage = SendAndReceive(udpSocket, stunRequest, stunEndPoint, true);
 						if (receivedSTUNMessage==null)
@@ -163,7 +177,15 @@ namespace TORTATOR.NET.STUN
 				SocketType.Dgram, 
 				ProtocolType.Udp);
 			IPEndPoint localEP = new IPEndPoint(IPAddress.Any, localPort);
-			udpSocket.Bind(localEP);
+			try
+			{
+				udpSocket.Bind(localEP);
+			}
+			catch
+			{
+				udpSocket.Close();
+				throw;
+			}
 			
 			//loop through every server
 			string[] stunServers = STUNServer.Split(new Char[] {';'});
@@ -240,7 +262,13 @@ namespace TORTATOR.NET.STUN
 							{
 								udpSocket.Receive(recvArray);
 							}
-							break;
+							//a late reply to an earlier request is passed over, and the request goes out
+							//and is read again
+							receivedSTUNMessage.DeSerialize(recvArray);
+							if (ArraysAreEqual(stunMessage.TransactionID, receivedSTUNMessage.TransactionID))
+							{
+								break;
+							}
 						}
 						catch
 						{

@@ -77,7 +77,7 @@ namespace TORTATOR.NET.inTELIPhone
             }
             set
             {
-                initialized = true;
+                initialized = value;
             }
         }
 

@@ -122,9 +122,9 @@ namespace TORTATOR.NET.SIP.Messages
             set
             {
                 base.MessageBody = value;
-                // Content-Length is the string length of the body, so it counts characters, not
-                // encoded bytes; a body "abc" gives "3".
-                this.HeaderFields["Content-Length"].FieldValue = base.MessageBody.Length.ToString();
+                // Content-Length counts the bytes of the body as the transport sends it (UTF-8),
+                // not its characters; a body "abc" gives "3" and "é" gives "2".
+                this.HeaderFields["Content-Length"].FieldValue = System.Text.Encoding.UTF8.GetByteCount(base.MessageBody).ToString();
             }
         }
 
@@ -238,7 +238,7 @@ namespace TORTATOR.NET.SIP.Messages
 
             // The response always gets a Content-Length header, and it is "0" when no body was
             // given.
-            response.HeaderFields.Add("Content-Length", response.MessageBody.Length.ToString(CultureInfo.InvariantCulture));
+            response.HeaderFields.Add("Content-Length", System.Text.Encoding.UTF8.GetByteCount(response.MessageBody).ToString(CultureInfo.InvariantCulture));
 
             // The port defaults to 5060 whenever the topmost Via names no port.
             IPEndPoint sendTo = TransportLayer.GetIPEndpointFromHostString(SentFrom);

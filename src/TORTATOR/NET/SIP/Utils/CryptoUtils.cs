@@ -16,8 +16,11 @@ namespace TORTATOR.NET.SIP.Utils
         /// </summary>
         public static string CreateMD5Hash(string stringToHash)
         {
-            MD5CryptoServiceProvider md5Provider = new MD5CryptoServiceProvider();
-            byte[] md5Hash = md5Provider.ComputeHash(ASCIIEncoding.ASCII.GetBytes(stringToHash));
+            byte[] md5Hash;
+            using (MD5CryptoServiceProvider md5Provider = new MD5CryptoServiceProvider())
+            {
+                md5Hash = md5Provider.ComputeHash(ASCIIEncoding.ASCII.GetBytes(stringToHash));
+            }
 
             StringBuilder sBuilder = new StringBuilder(32);
             for (int i = 0; i < md5Hash.Length; i++)

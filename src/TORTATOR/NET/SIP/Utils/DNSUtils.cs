@@ -22,9 +22,9 @@ namespace TORTATOR.NET.SIP.Utils
 
         public static IPAddress GetHostIPAddress(string hostName)
         {
-            // Text after the first colon is dropped, so "host:5060" resolves "host". A
-            // colon-separated literal address is cut down the same way.
-            if(hostName.Contains(":"))
+            // Text after the one colon is dropped, so "host:5060" resolves "host". An IPv6
+            // literal address has more colons and is kept whole.
+            if(hostName.Contains(":") && hostName.IndexOf(':') == hostName.LastIndexOf(':'))
                 hostName = hostName.Split(':')[0];
 
             IPAddress address;

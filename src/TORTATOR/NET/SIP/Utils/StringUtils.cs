@@ -18,19 +18,21 @@ namespace TORTATOR.NET.SIP.Utils
             StringBuilder tempSplit = new StringBuilder();
             bool inStringVal = false;
             char lastChar = Char.MinValue;
+            char previousChar = Char.MinValue;
 
             // Make split
             foreach (char c in stringToSplit)
             {
                 // If Quote or lower than start inside
-                if (c == '\"' || c == '<')
+                if (!inStringVal && (c == '\"' || c == '<'))
                 {
-                    // lastChar records the opener, so a '>' only ends a section begun with '<'.
-                    inStringVal = !inStringVal;
+                    // lastChar records the opener, so a '>' only ends a section begun with '<',
+                    // and a quote only one begun with a quote.
+                    inStringVal = true;
                     lastChar = c;
                 }
-                // End tag start
-                else if (inStringVal && c == '>' && lastChar == '<')
+                // End tag or closing quote, which a backslash escapes
+                else if (inStringVal && ((c == '>' && lastChar == '<') || (c == '\"' && lastChar == '\"' && previousChar != '\\')))
                 {
                     inStringVal = false;
                 }
@@ -44,6 +46,8 @@ namespace TORTATOR.NET.SIP.Utils
                 {
                     tempSplit.Append(c);
                 }
+
+                previousChar = c;
             }
 
             // Empty pieces between tokens are kept, but a trailing one is dropped. For example,
