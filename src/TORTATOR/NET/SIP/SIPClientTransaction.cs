@@ -15,7 +15,6 @@ namespace TORTATOR.NET.SIP
 		/// time up to T2.
 		/// </summary>
 		private int timerInterval = 500;
-		private DateTime completionTime;
 		private string transactionID;
 		private ClientTransactionState transactionState;
 
@@ -54,11 +53,6 @@ namespace TORTATOR.NET.SIP
 		public DateTime LastSent{
 			get{ return lastSent; }
 			set{ lastSent = value; }
-		}
-		
-		internal DateTime CompletionTime{
-			get{ return completionTime; }
-			set{ completionTime = value; }
 		}
 
 		public ClientTransactionState TransactionState{

@@ -10,7 +10,6 @@ namespace TORTATOR.NET.SIP
 	{
         private string transactionID = "";
         private ServerTransactionState transactionState;
-        private DateTime completionTime;
 
 		/// <summary>
 		/// The transaction ID is computed by the caller, TransactionLayer, from the request.
@@ -35,15 +34,6 @@ namespace TORTATOR.NET.SIP
 		public ServerTransactionState TransactionState{
 			get{ return transactionState; }
 			set{ transactionState = value; }
-		}
-
-		/// <summary>
-		/// When the final answer went out; the transaction layer removes the transaction timer D
-		/// later.
-		/// </summary>
-		internal DateTime CompletionTime{
-			get{ return completionTime; }
-			set{ completionTime = value; }
 		}
 
 		public override string TransactionID{

@@ -16,6 +16,7 @@ namespace TORTATOR.NET.SIP
 
 		protected bool isInvite;
 		protected DateTime originationTime;
+		private DateTime completionTime;
 		protected SipRequest request;
 		internal SipResponseCollection responses = new SipResponseCollection();
 		private object tag;
@@ -32,6 +33,15 @@ namespace TORTATOR.NET.SIP
 		public DateTime OriginationTime{
 			get{ return originationTime; }
 			set{ originationTime = value; }
+		}
+
+		/// <summary>
+		/// When the final answer came in (client) or went out (server); the transaction layer
+		/// ends the transaction timer D or T4 later.
+		/// </summary>
+		internal DateTime CompletionTime{
+			get{ return completionTime; }
+			set{ completionTime = value; }
 		}
 
 		public SipRequest Request{
