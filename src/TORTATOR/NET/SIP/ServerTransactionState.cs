@@ -3,12 +3,12 @@ using TORTATOR.NET.SIP.Messages;
 namespace TORTATOR.NET.SIP
 {
 	// Delegates
-	internal delegate void CancelTransactionEventHandler(SIPServerTransaction originalTransaction, SIPServerTransaction cancelTransaction, SipRequest cancelRequest);
-
 	/// <summary>
 	/// Cancel carries both transactions so the handler can match the CANCEL to the request it
 	/// targets.
 	/// </summary>
+	internal delegate void CancelTransactionEventHandler(SIPServerTransaction originalTransaction, SIPServerTransaction cancelTransaction, SipRequest cancelRequest);
+
 	internal delegate void IncomingRequestMessageHandler(SipRequest request);
 
 	/// <summary>
