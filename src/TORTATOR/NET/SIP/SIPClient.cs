@@ -482,9 +482,9 @@ namespace TORTATOR.NET.SIP
 
                     SipRequest ackRequest = dialog.GenerateRequest(SIPMethodType.ACK, false);
                     // An ACK for a 2xx reuses the INVITE's CSeq, and a new branch makes it a
-                    // separate transaction; "z9hG4bK" is the branch prefix RFC 3261 requires.
+                    // separate transaction; BranchIDPrefix is the prefix RFC 3261 requires.
                     ackRequest.CSeq = transaction.Request.CSeq;
-                    ackRequest.HeaderFields["Via"].Parameters["branch"] = "z9hG4bK" + GUIDUtils.CreateNewGUIDTag();
+                    ackRequest.HeaderFields["Via"].Parameters["branch"] = SIPTransaction.BranchIDPrefix + GUIDUtils.CreateNewGUIDTag();
 
                     DetermineSendToAddress(ref ackRequest);
                     // The ACK goes straight to the transport layer and bypasses the transaction

@@ -14,7 +14,7 @@ namespace TORTATOR.NET.SIP
 		/// The first retransmit gap, equal to T1 in TransactionLayer. The timer doubles it each
 		/// time up to T2.
 		/// </summary>
-		private int timerInterval = 500;
+		private int timerInterval = TransactionLayer.T1Value;
 		private string transactionID;
 		private ClientTransactionState transactionState;
 

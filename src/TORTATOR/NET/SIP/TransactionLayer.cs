@@ -26,7 +26,7 @@ namespace TORTATOR.NET.SIP
 		/// <summary>
 		/// The amount of time a Non-INVITE client transaction will wait to receive a response after having sent a request before resending the request.
 		/// </summary>
-		private const int T1Value = 500;
+		internal const int T1Value = 500;
 
 		/// <summary>
 		/// The amount of time a Non-INVITE client transaction will wait after moving to completed state before transitioning to terminated state.
@@ -260,7 +260,7 @@ namespace TORTATOR.NET.SIP
 					// Per rfc3261 only UA's on older SIP systems (prior to rfc3261) will use the 
 					// transport thru to tag and the other tags to identify the transaction. Otherwise 
 					// we generate the hash based on the dialog info in the CANCEL request.
-					if(request.HeaderFields.Contains("Via") && request.HeaderFields["Via"].ContainsParameter("branch") && request.HeaderFields["Via"].Parameters["branch"].StartsWith("z9hG4bK")){
+					if(request.HeaderFields.Contains("Via") && request.HeaderFields["Via"].ContainsParameter("branch") && request.HeaderFields["Via"].Parameters["branch"].StartsWith(SIPTransaction.BranchIDPrefix)){
 						origTransactionID = request.HeaderFields["Via"].Parameters["branch"];
 					}else{
 						string cancelRequestURI = request.RequestURI.BasicURIStringWithoutParameters;
@@ -565,7 +565,7 @@ namespace TORTATOR.NET.SIP
 			// Per rfc3261 only UA's on older SIP systems (prior to rfc3261) will use the 
 			// transport thru to tag and the other tags to identify the transaction. Otherwise 
 			// we generate the hash based on the dialog info in the request.
-			if(sipRequest.HeaderFields.Contains("Via") && sipRequest.HeaderFields["Via"].ContainsParameter("branch") && sipRequest.HeaderFields["Via"].Parameters["branch"].StartsWith("z9hG4bK")){
+			if(sipRequest.HeaderFields.Contains("Via") && sipRequest.HeaderFields["Via"].ContainsParameter("branch") && sipRequest.HeaderFields["Via"].Parameters["branch"].StartsWith(SIPTransaction.BranchIDPrefix)){
 				// A CANCEL carries the branch of the INVITE it cancels, so its own transaction
 				// takes a "CANCEL" suffix, as on the client side.
 				return sipRequest.HeaderFields["Via"].Parameters["branch"] + (sipRequest.SIPMethodType == SIPMethodType.CANCEL ? "CANCEL" : "");

@@ -336,7 +336,7 @@ namespace TORTATOR.NET.SIP {
 			subscribeRequest.HeaderFields.InsertAfter("CSeq", "Event", events);
 			subscribeRequest.HeaderFields.InsertAfter("Event", "Expires", expires.ToString());
 			subscribeRequest.HeaderFields.InsertAfter("Expires", "Accept", accept);
-			subscribeRequest.HeaderFields.InsertAfter("Accept", "Allow", "INVITE,ACK,CANCEL,REFER,BYE,NOTIFY,OPTIONS,INFO");
+			subscribeRequest.HeaderFields.InsertAfter("Accept", "Allow", SIPGlobals.SIPAllow);
 			sipClient.SendRequest(subscribeRequest, cookieTag);
 		}
 		/// <summary>
@@ -358,7 +358,7 @@ namespace TORTATOR.NET.SIP {
 			subscribeRequest.HeaderFields.InsertAfter("CSeq", "Event", events);
 			subscribeRequest.HeaderFields.InsertAfter("Event", "Expires", expires.ToString());
 			subscribeRequest.HeaderFields.InsertAfter("Expires", "Accept", accept);
-			subscribeRequest.HeaderFields.InsertAfter("Accept", "Allow", "INVITE,ACK,CANCEL,REFER,BYE,NOTIFY,OPTIONS,INFO");
+			subscribeRequest.HeaderFields.InsertAfter("Accept", "Allow", SIPGlobals.SIPAllow);
 			sipClient.SendRequestThroughProxy(subscribeRequest, proxyServer, cookieTag);
 		}
 		/// <summary>
@@ -1360,7 +1360,7 @@ namespace TORTATOR.NET.SIP {
 			// The Allow list here matches the methods handled in sipClient_Request, apart from
 			// REGISTER, which is dispatched but answered by nothing.
 			SipResponse optionsResponse = transaction.Request.CreateResponse(200, "OK");
-			optionsResponse.HeaderFields.Add("Allow", "INVITE,ACK,CANCEL,REFER,BYE,NOTIFY,OPTIONS,INFO");
+			optionsResponse.HeaderFields.Add("Allow", SIPGlobals.SIPAllow);
 			optionsResponse.HeaderFields.Add("Accept", "application/sdp");
 			optionsResponse.HeaderFields.Add("Accept-Language", "en");
 			sipClient.SendResponse(transaction, optionsResponse);

@@ -13,7 +13,7 @@ namespace TORTATOR.NET.SIP.Messages
             HeaderFields["From"].FieldValue = localURI.ExtendedURIStringWithParameters;
             HeaderFields["To"].FieldValue = remoteURI.ExtendedURIStringWithParameters;
             // Every invitation advertises support for "replaces".
-            HeaderFields.Add("Supported", "replaces");  
+            HeaderFields.Add("Supported", SIPGlobals.SIPSupports);
             // The content type header is added only when non-empty; the body is set either way.
             if( contentType.Length > 0 )
             {

@@ -62,8 +62,8 @@ namespace TORTATOR.NET.SIP.Messages
 		public override string ToString()
 		{
 			// The start line is rebuilt from the current code and phrase on every serialization,
-			// so setter changes are reflected. The version is always "2.0".
-			StartLine = string.Format("SIP/{0} {1} {2}", "2.0", this.reasonCode, this.reasonPhrase);
+			// so setter changes are reflected. The version is always SIPGlobals.SIPVersion.
+			StartLine = string.Format("SIP/{0} {1} {2}", SIPGlobals.SIPVersion, this.reasonCode, this.reasonPhrase);
 			return base.ToString();
 		}
 		
