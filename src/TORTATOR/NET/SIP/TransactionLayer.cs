@@ -293,7 +293,7 @@ namespace TORTATOR.NET.SIP
 						if(origServerTransaction.TransactionState != ServerTransactionState.Completed){
 
 							// Raise an event to cancel any associated dialogs.
-							RaiseCancelTransaction((SIPServerTransaction)serverTransactions[origTransactionID], serverTransaction, request);
+							RaiseCancelTransaction(origServerTransaction, serverTransaction, request);
 						}else{
 							SipResponse cancelResponse = request.CreateResponse(481, "Call Leg/Transaction Does Not Exist");
 							SendResponse(serverTransaction, cancelResponse);

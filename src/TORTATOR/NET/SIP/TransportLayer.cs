@@ -376,7 +376,7 @@ namespace TORTATOR.NET.SIP
         }
         #endregion
 
-        #region Properites
+        #region Properties
         public string LocalAddress
         {
             get

@@ -1199,9 +1199,9 @@ namespace TORTATOR.NET.SIP {
 					transaction.Dialog.PendingReferTransaction = transaction;
 					
 					SIPURI referToURI = new SIPURI(request.HeaderFields["Refer-To"].FieldValue);
-					SIPURI referedByURI = new SIPURI();
+					SIPURI referredByURI = new SIPURI();
 					if (request.HeaderFields.Contains("Referred-By")) {
-						referedByURI.ParseURI(request.HeaderFields["Referred-By"].FieldValue);
+						referredByURI.ParseURI(request.HeaderFields["Referred-By"].FieldValue);
 					}
 					
 					// REFER is answered here only with 100 Trying, and the transaction is kept in
@@ -1209,7 +1209,7 @@ namespace TORTATOR.NET.SIP {
 					// or DeclineRefer, once the application has decided.
 					sipClient.SendResponse(transaction, 100, "Trying");
 					
-					RaiseIncomingReferRequestEvent(transaction.Dialog.DialogID, referToURI, referedByURI);
+					RaiseIncomingReferRequestEvent(transaction.Dialog.DialogID, referToURI, referredByURI);
 				} else {
 					sipClient.SendResponse(transaction, 400, "Bad Request");
 				}
@@ -1595,14 +1595,14 @@ namespace TORTATOR.NET.SIP {
 		#region Timeout Methods
 		// this is really only meant to be an implementation detail that is completely hidden from the user.
 		private static void DialogTimer(object state) {
-			VoipSipClient thisEA = (VoipSipClient)state;
+			VoipSipClient client = (VoipSipClient)state;
 			
 			// Runs on a thread-pool thread every 2 seconds, starting immediately, while the public
 			// methods add to and remove from pendingDialogAcks on other threads under its lock.
 			// The scan walks a copy, so TerminateDialog, called below, may remove from the list.
 			Dialog[] pendingDialogs;
-			lock (thisEA.pendingDialogAcks) {
-				pendingDialogs = thisEA.pendingDialogAcks.ToArray();
+			lock (client.pendingDialogAcks) {
+				pendingDialogs = client.pendingDialogAcks.ToArray();
 			}
 			for (int i = 0; i< pendingDialogs.Length; i++) {
 				Dialog dialog = pendingDialogs[i];
@@ -1613,7 +1613,7 @@ namespace TORTATOR.NET.SIP {
 					// the call rang does not count. With a 2-second timer period, a dialog can
 					// live for up to about 12 seconds before it is ended.
 					if ((DateTime.Now - dialog.AcceptTime).TotalSeconds > 10) { // timeout after 10 seconds
-						thisEA.TerminateDialog(dialog.DialogID);
+						client.TerminateDialog(dialog.DialogID);
 					}
 				}
 			}
