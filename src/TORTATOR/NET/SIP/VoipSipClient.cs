@@ -191,7 +191,7 @@ namespace TORTATOR.NET.SIP {
 			Initialize();
 		}
 		/// <summary>
-		/// Sends an extremely short payload (1 byte) to the specified destination so it keeps the port open
+		/// Sends an extremely short payload (3 zero bytes) to the specified destination so it keeps the port open
 		/// </summary>
 		public void SendKeepAlivePacket(string sendTo) {
 			sipClient.SendKeepAlivePacket(sendTo);
@@ -1567,9 +1567,8 @@ namespace TORTATOR.NET.SIP {
 				RaiseRequestRequiresAuthEvent(transaction, ref authInfo);
 				
 				// The handler receives authInfo with SendRerequest already set to true, and can
-				// set it to false to stop the retry. Because AuthorizationInfo is passed to the
-				// delegate by value, a handler's change only reaches this point if
-				// AuthorizationInfo is a reference type.
+				// set it to false to stop the retry. AuthorizationInfo is a class, so the handler's
+				// changes reach this point.
 				if (authInfo.SendRerequest) {
 					// A REGISTER resend goes back through ProcessRegistrationRequest, which bumps
 					// the stored CSeq and re-applies the stored Call-ID and tag, so the container
